@@ -1,0 +1,25 @@
+using XryCoreClr;
+
+namespace XTypes6
+{
+    public class XryDefs
+    {
+        /// <summary>
+        /// Thin static forwarders to the core wrapper's format and property class helpers.
+        /// </summary>
+        public static XFMTCLASS GET_XRFMT_CLASS( XRFORMAT xrf )
+        {
+            return XryCore.XCoreWrapper.GetXrfmtClass( xrf );
+        }
+
+        public static XPROPCLASS GET_PT_CLASS( XPROPTYPE getPropertyType )
+        {
+            return XryCore.XCoreWrapper.GetPropertyClass( getPropertyType );
+        }
+
+        public static XRFORMAT GET_XRFMT_FMT( XRFORMAT getFormat )
+        {
+            return XryCore.XCoreWrapper.GetXrfmtFmt( getFormat );
+        }
+    }
+}
