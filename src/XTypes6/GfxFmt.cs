@@ -299,7 +299,7 @@ namespace XTypes6
                             memoryStream.AddRange(output);
 
                             // Calculate new CRC
-                            Ionic.Zlib.CRC32 crc = new Ionic.Zlib.CRC32();
+                            Ionic.Crc.CRC32 crc = new Ionic.Crc.CRC32();
                             crc.SlurpBlock(pngChunk.Name, 0, 4);
                             crc.SlurpBlock(output, 0, output.Length);
                             int CRC32 = crc.Crc32Result;

@@ -19,6 +19,19 @@ namespace XTypes6
         }
 
         /// <summary>
+        /// Creates the file on disk through the wrapper and keeps it, open for reading and writing.
+        /// </summary>
+        public STATUS Create(string path, ulong chunkSize, uint flags)
+        {
+            return XryFileWrapper.Create(path, chunkSize, flags, null, out _file);
+        }
+
+        public STATUS Create(string path, ulong chunkSize, uint flags, string password)
+        {
+            return XryFileWrapper.Create(path, chunkSize, flags, password, out _file);
+        }
+
+        /// <summary>
         /// Always reports S_OK; a failure in the wrapper constructor shows up as an exception, not
         /// as a status.
         /// </summary>

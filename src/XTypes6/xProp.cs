@@ -465,6 +465,14 @@ namespace XTypes6
             return 0;
         }
 
+        /// <summary>
+        /// The property's type, as GetPropertyType gives it.
+        /// </summary>
+        public XPROPTYPE PropType
+        {
+            get { return GetPropertyType(); }
+        }
+
         public virtual XRFORMAT GetFormat()
         {
             if (_prop != null)
