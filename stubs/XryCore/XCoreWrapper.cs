@@ -150,24 +150,32 @@ namespace XryCore
             return index < 0 ? int.MaxValue : index;
         }
 
+        /// <summary>
+        /// The view's row, or a row of nulls for an id that isn't in the table.
+        /// </summary>
+        static (NODEID Id, string StringId, string Name, string Description, NODEID Parent) FindView(NODEID id)
+        {
+            return Views.FirstOrDefault(view => view.Id == id);
+        }
+
         public static NODEID GetStructuralParent(NODEID id)
         {
-            return Views.FirstOrDefault(view => view.Id == id).Parent;
+            return FindView(id).Parent;
         }
 
         public static string GetNodeName(NODEID id)
         {
-            return Views.FirstOrDefault(view => view.Id == id).Name ?? string.Empty;
+            return FindView(id).Name ?? string.Empty;
         }
 
         public static string GetViewDescription(NODEID id)
         {
-            return Views.FirstOrDefault(view => view.Id == id).Description ?? string.Empty;
+            return FindView(id).Description ?? string.Empty;
         }
 
         public static STATUS GetNodeStringId(NODEID id, ref string stringId)
         {
-            string found = Views.FirstOrDefault(view => view.Id == id).StringId;
+            string found = FindView(id).StringId;
             if (found == null)
                 return STATUS.STATUS_NOT_FOUND;
             stringId = found;
