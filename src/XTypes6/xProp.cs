@@ -433,9 +433,8 @@ namespace XTypes6
         {
             if (_prop != null)
             {
-                // Both the status and dataLength are ignored, and the method always returns false.
-                _prop.SetData(format, data);
-                return false;
+                // dataLength is not used: the whole array is stored.
+                return _prop.SetData(format, data) == STATUS.STATUS_OK;
             }
             // This message is built but never used.
             string errorString = "Error in XProp::SetData()\n" + XCoreWrapper.GetStatusMessage(unchecked((STATUS)STATUS.STATUS_INVALID_ARGUMENT));

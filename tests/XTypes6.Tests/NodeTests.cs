@@ -40,7 +40,7 @@ namespace XTypes6.Tests
             Assert.True(item.CreateProperty(XPROPTYPE.XPROPTYPE_CONTACT_NAME).SetString("Cecilia Ceder"));
             item.CreateGroup(XRTYPEDNUM.XRTY_GROUP_PHONE_NUMBERS).CreateProperty(XPROPTYPE.XPROPTYPE_CONTACT_PHONE_NUMBER).DataString = "+46 70 999 99 99";
             XNode attachment = item.CreateAttachment();
-            attachment.CreateUserDataProperty(XPROPTYPE.XPROPTYPE_FILE_DATA).SetData(XRFORMAT.bin, new byte[] { 1, 2, 3 }, 3);
+            Assert.True(attachment.CreateUserDataProperty(XPROPTYPE.XPROPTYPE_FILE_DATA).SetData(XRFORMAT.bin, new byte[] { 1, 2, 3 }, 3));
             Assert.True(attachment.CreateProperty(XPROPTYPE.XPROPTYPE_NODE_COMMENT).SetBoolValue(true));
             Assert.True(phone.GetNodeById((NODEID)300).GetProperty(XPropType.XPROPTYPE_NODE_XRT).SetXrtValue(XRTYPEDNUM.XRTY_ITEM_SMS));
             Assert.True(phone.DeleteNode((NODEID)110));
