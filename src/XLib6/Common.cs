@@ -109,20 +109,20 @@ namespace XLib6
                                                Convert.ToInt32(nTime.Hour),
                                                Convert.ToInt32(nTime.Minute),
                                                Convert.ToInt32(nTime.Second));
+
+                if (hourOffset != (int)0)
+                    dLocalDate = dLocalDate.AddHours(hourOffset);
+
+                if (minuteOffset != (int)0)
+                    dLocalDate = dLocalDate.AddMinutes(minuteOffset);
+
+                if (daysOffset != 0)
+                    dLocalDate = dLocalDate.AddDays(daysOffset);
             }
             catch
             {
                 dLocalDate = DateTime.MinValue;
             }
-
-            if (hourOffset != (int)0)
-                dLocalDate = dLocalDate.AddHours(hourOffset);
-
-            if (minuteOffset != (int)0)
-                dLocalDate = dLocalDate.AddMinutes(minuteOffset);
-
-            if (daysOffset != 0)
-                dLocalDate = dLocalDate.AddDays(daysOffset);
 
             return dLocalDate;
         }

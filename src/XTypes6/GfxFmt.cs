@@ -274,6 +274,7 @@ namespace XTypes6
             memoryStream.AddRange(data);
 
             PNG_CHUNK pngChunk = new PNG_CHUNK();
+            var idatData = new List<byte>();
             // Loop over all chunks untill IEND will be reached
             while (GetChunk(pngChunk, stream, fileSize, ref valid))
             {
@@ -282,9 +283,15 @@ namespace XTypes6
                 {
                     if (pngChunk.CompareName("IDAT"))
                     {
-                        // An IDAT chunk whose re-encoded output is empty is left out of the
-                        // rebuilt file.
-                        byte[] output = ProcessData(pngChunk.Data);
+                        // The deflate stream runs on across consecutive IDAT chunks, so their data
+                        // is gathered and re-encoded as one chunk after the last of them. An IDAT
+                        // chunk whose re-encoded output is empty is left out of the rebuilt file.
+                        idatData.AddRange(pngChunk.Data);
+                        byte[] next = new byte[8];
+                        long position = stream.Position;
+                        bool lastIdat = stream.Read(next, 0, 8) < 8 || System.Text.Encoding.ASCII.GetString(next, 4, 4) != "IDAT";
+                        stream.Position = position;
+                        byte[] output = lastIdat ? ProcessData(idatData.ToArray()) : new byte[0];
                         if (output.Length > 0)
                         {
                             // Write new length of the processed data
@@ -364,6 +371,8 @@ namespace XTypes6
 
                 ret.Freeze();
                 DeleteObject(raw);
+                pngImage.Dispose();
+                imgStream.Dispose();
                 pRetImage = ret;
             }
             else
@@ -501,10 +510,9 @@ namespace XTypes6
                                     return false;
                                 }
 
-                                // The test uses Height in device-independent units, but the scale
-                                // uses pixel sizes. The longer side is fitted to 300 pixels:
+                                // A longer side over 300 pixels is fitted to 300 pixels:
                                 // 1200x900 gives scale 0.25 and a 300x225 result.
-                                if (first.Height > 300)
+                                if (Math.Max(first.PixelWidth, first.PixelHeight) > 300)
                                 {
                                     var scale = 300.0 / Math.Max(first.PixelWidth, first.PixelHeight);
                                     var w = (int)Math.Round((scale * first.PixelWidth));

@@ -75,7 +75,7 @@ namespace XTypes6
 		    { 0x00,0xff,0x00 },
 		    { 0x00,0xff,0xff },
 		    { 0xff,0x00,0xff },
-		    { 0x00,0xff,0x00 },
+		    { 0xff,0x00,0x00 },
 		    { 0xff,0xff,0x00 },
 		    { 0x80,0x00,0x80 },
 		    { 0x80,0x00,0x00 },
@@ -300,7 +300,7 @@ namespace XTypes6
             hdr.uid3checksum = bin.ReadUInt32();
             hdr.trailerOffset = bin.ReadUInt32();
 
-            if (KDirectFileStoreLayoutUidValue != hdr.epocId && KMultiBitmapFileImageUid != hdr.mbmId)
+            if (KDirectFileStoreLayoutUidValue != hdr.epocId || KMultiBitmapFileImageUid != hdr.mbmId)
             {
                 return false;
             }
@@ -522,7 +522,7 @@ namespace XTypes6
             {              
                 UInt32 padding = 0;
 
-                UInt32 bitminScanWidth = bmh.xSize;
+                UInt32 bitminScanWidth = bmh.xSize * bmh.bitsPerPixel;
 
                 for (; ((long)bitminScanWidth + (long)padding) % 32 != 0; padding++)
                     ;

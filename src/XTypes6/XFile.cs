@@ -39,13 +39,16 @@ namespace XTypes6
         }
 
         /// <summary>
-        /// The status returned by Open is ignored, so failures surface only as exceptions from the
-        /// wrapper. Read and write access is requested by default.
+        /// Any status other than S_OK from Open becomes an ApplicationException carrying the status
+        /// message; the wrapper's own exceptions pass through. Read and write access is requested by
+        /// default.
         /// </summary>
         public static XFile OpenXryFile(string path, string password, XRYFILEMODE mode = XRYFILEMODE.EOpenRead | XRYFILEMODE.EOpenWrite)
         {
             XryFile xryFile = new XryFile();
-            xryFile.Open(path, password, Convert.ToUInt32(mode));
+            STATUS openStatus = xryFile.Open(path, password, Convert.ToUInt32(mode));
+            if (openStatus != STATUS.S_OK)
+                throw new ApplicationException("Error in XFile::OpenXryFile()\n" + XCoreWrapper.GetStatusMessage(openStatus));
             
             return new XFile() 
             { 

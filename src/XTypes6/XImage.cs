@@ -68,13 +68,15 @@ namespace XTypes6
 
         /// <summary>
         /// Prefers the product name and falls back to the node comment; returns an empty string if
-        /// neither exists. Unlike AcquirePredefNode, this does not check for a missing image or
-        /// node before using them.
+        /// neither exists, or when there is no device-information node. Unlike AcquirePredefNode,
+        /// this does not check for a missing image before using it.
         /// </summary>
         public string GetImageType()
         {
             string imgname = string.Empty;
             var p = ((XryImageIfcClr_4_1)_imgInfo._image).AcquirePredefNode(XNodeId.XNODEID_DEVICE_INFORMATION);
+            if (p == null)
+                return imgname;
             var xpi = ((XryImageIfcClr_4_1)_imgInfo._image).GetProperty(p.GetId(), XPropType.XPROPTYPE_DEVICE_PRODUCT_NAME) ??
                 ((XryImageIfcClr_4_1)_imgInfo._image).GetProperty(p.GetId(), XPropType.XPROPTYPE_NODE_COMMENT);
             if (xpi != null)

@@ -124,8 +124,9 @@ namespace XTypes6
             {
                 if (_prop != null)
                 {
-                    // The returned status is not checked, so a failed write leaves no trace.
                     STATUS status = _prop.SetString(value);
+                    if (status != STATUS.STATUS_OK)
+                        throw new System.ApplicationException("Error in XProp::DataString\n" + XCoreWrapper.GetStatusMessage(status));
                 }
             }
         }
@@ -366,10 +367,7 @@ namespace XTypes6
         public bool GetBoolValue(out bool val)
         {
             val = false;
-            // The status is ignored, so this returns false both when the value is false and when
-            // reading fails.
-            XCoreWrapper.GetPropBool(_image, _prop, ref val);
-            return val;
+            return XCoreWrapper.GetPropBool(_image, _prop, ref val) == STATUS.STATUS_OK;
         }
 
         public bool SetBoolValue(bool val)

@@ -33,6 +33,8 @@ namespace XTypes6.Tests
             Assert.True(phone.DeleteProperty((XPROPID)1));
             Assert.Equal("Seized 2024-05-02", phone.GetImageType());
             Assert.Equal(typeof(XImage).ToString(), phone.ToString());
+            Assert.True(phone.DeleteNode(XNodeId.XNODEID_DEVICE_INFORMATION));
+            Assert.Equal(string.Empty, phone.GetImageType());
         }
 
         [Fact]

@@ -108,6 +108,9 @@ namespace XTypes6.Tests
             var time = new XDATETIMEZONENAMED_EXT_CLR { Year = 40000, Month = 13, Day = 32, Hour = 24, Minute = 60, Second = 60 };
             Assert.Equal(new DateTime(1, 1, 2, 1, 30, 0), common.MkTime(time, 1, 30, 1));
             Assert.Equal(DateTime.MinValue, common.MkTime(new XDATETIMEZONENAMED_EXT_CLR { Year = 2023, Month = 2, Day = 30 }));
+            // An invalid date, or one clamped to the first day, is not moved below the minimum.
+            Assert.Equal(DateTime.MinValue, common.MkTime(new XDATETIMEZONENAMED_EXT_CLR { Year = 2023, Month = 2, Day = 30 }, -1));
+            Assert.Equal(DateTime.MinValue, common.MkTime(time, 0, -30));
         }
 
         [Fact]
