@@ -96,11 +96,11 @@ namespace XLib6
                     nTime.Month = 1;
                 if (nTime.Day > 31)
                     nTime.Day = 1;
-                if (nTime.Hour > (int)23)
+                if (nTime.Hour > 23)
                     nTime.Hour = 0;
-                if (nTime.Minute > (int)59)
+                if (nTime.Minute > 59)
                     nTime.Minute = 0;
-                if (nTime.Second > (int)59)
+                if (nTime.Second > 59)
                     nTime.Second = 0;
 
                 dLocalDate = new DateTime(Convert.ToInt32(nTime.Year),
@@ -110,10 +110,10 @@ namespace XLib6
                                                Convert.ToInt32(nTime.Minute),
                                                Convert.ToInt32(nTime.Second));
 
-                if (hourOffset != (int)0)
+                if (hourOffset != 0)
                     dLocalDate = dLocalDate.AddHours(hourOffset);
 
-                if (minuteOffset != (int)0)
+                if (minuteOffset != 0)
                     dLocalDate = dLocalDate.AddMinutes(minuteOffset);
 
                 if (daysOffset != 0)

@@ -6,25 +6,19 @@ public class UnicodeSearch {
     _ds = new XryCommon.DictionarySearch(caseSensitive);
   }
 	public uint SearchString(string searchedString, uint startOffset, uint lengthOfSearch) {
-    uint startOffset_ = startOffset;
-    uint lengthOfSearch_ = lengthOfSearch;
-      uint ret = _ds.SearchString(searchedString, startOffset_, lengthOfSearch_);
-      return ret;
+      return _ds.SearchString(searchedString, startOffset, lengthOfSearch);
   }
 
 	public uint SearchStringWholeWord(string searchedString, uint startOffset, uint lengthOfSearch) {
-      uint ret = _ds.SearchStringWholeWord(searchedString, startOffset, lengthOfSearch);
-      return ret;
+      return _ds.SearchStringWholeWord(searchedString, startOffset, lengthOfSearch);
   }
 
 	public string GetSearchHit(uint hitIndex) {
-      string ret = _ds.GetSearchHit(hitIndex);
-      return ret;
+      return _ds.GetSearchHit(hitIndex);
   }
 
 	public uint GetSearchHitOffset(uint hitIndex) {
-      uint ret = _ds.GetSearchHitOffset(hitIndex);
-      return ret;
+      return _ds.GetSearchHitOffset(hitIndex);
   }
 
 	public void AddString(string strToAdd) {

@@ -55,7 +55,7 @@ namespace XTypes6
                 stream.Read(bits, 0, (int)bufferSize);
                 // BlackWhite is 1 bit per pixel with no palette. The 72 DPI values only affect the
                 // displayed size, not the pixel count.
-                var pImg = BitmapSource.Create(
+                pRetImage = BitmapSource.Create(
                     (int) width,
                     (int) height,
                     72.0f,
@@ -65,7 +65,6 @@ namespace XTypes6
                     bits,
                     (int) rowStride
                 );
-                pRetImage = pImg;
                 return true;
 
             }
@@ -82,8 +81,7 @@ namespace XTypes6
         /// </summary>
         static private byte CixGetStreamByte(MemoryStream stream)
         {
-            byte data = (byte)stream.ReadByte();
-            return data;
+            return (byte)stream.ReadByte();
         }
 
         /// <summary>

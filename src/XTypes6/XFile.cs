@@ -75,7 +75,7 @@ namespace XTypes6
                 // Bit 1 (value 2) of the file flags marks encryption, so flags 3 reports true and
                 // flags 1 reports false.
                 ulong flags = _xryFile.GetFlags();
-                return (flags & 2) == 0 ? false : true;                
+                return (flags & 2) != 0;
             }
         }
 

@@ -94,8 +94,7 @@ namespace XTypes6
                 var node = ((XryImageIfcClr_4_1)_imgInfo._image).AcquirePredefNode(nodeId);
                 if (node != null)
                 {
-                    XNode xnode = new XNode(_imgInfo, node);
-                    return xnode;
+                    return new XNode(_imgInfo, node);
                 }
             }
             return null;
@@ -108,8 +107,7 @@ namespace XTypes6
                 var node = ((XryImageIfcClr_4_1)_imgInfo._image).GetNode(nodeId);
                 if (node != null)
                 {
-                    XNode xnode = new XNode(_imgInfo, node);
-                    return xnode;
+                    return new XNode(_imgInfo, node);
                 }
             }
             return null;
@@ -180,7 +178,7 @@ namespace XTypes6
         public void EditTag(NODEID tagId, string name, System.Windows.Media.Color color, byte[] icon)
         {
             UserCollectionDesc_NET ucdnEdit = new UserCollectionDesc_NET(name, color, icon, XRFormat.XRFORMAT_TITLE_DESC_COLOR_ICON16);
-            ((XryImageIfcClr_6_14)_imgInfo._image).EditTag(tagId, (UserCollectionDescClr)ucdnEdit);
+            ((XryImageIfcClr_6_14)_imgInfo._image).EditTag(tagId, ucdnEdit);
         }
 
         public void ClearTag(NODEID tagId)

@@ -139,8 +139,7 @@ namespace XTypes6
         {
             get
             {
-                uint c = GetChildrenCount();
-                return c;
+                return GetChildrenCount();
             }
         }
 
@@ -260,8 +259,7 @@ namespace XTypes6
         {            
             if (_node != null)
             {
-                var prop = _createProperty(type, MapId.MAPID_DEFAULT);
-                return prop;
+                return _createProperty(type, MapId.MAPID_DEFAULT);
             }
             return null;
         }
@@ -270,8 +268,7 @@ namespace XTypes6
         {
             if (_node != null)
             {
-                var prop = _createProperty(type, MapId.MAPID_USERDATA);
-                return prop;
+                return _createProperty(type, MapId.MAPID_USERDATA);
             }
             return null;
         }

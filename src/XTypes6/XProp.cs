@@ -94,8 +94,7 @@ namespace XTypes6
                         // Parse throws, and the catch returns 0.
                         double dd = (double.Parse(propString, CultureInfo.InvariantCulture)) * factor;
                         // The cast truncates any fractional byte count toward zero.
-                        long l = (long)dd;
-                        return l;
+                        return (long)dd;
                     }
                     catch
                     {
@@ -210,11 +209,9 @@ namespace XTypes6
                 long returnValue = 0;
                 if (_image == null) return returnValue;
                 if (_prop == null) return returnValue;
-                {
-                    // The status is ignored; on failure the result keeps whatever the call left in
-                    // it, starting from 0.
-                    STATUS status = XCoreWrapper.NormalizeDateTimeToLocalInteger(_image, _prop, ref returnValue);
-                }
+                // The status is ignored; on failure the result keeps whatever the call left in
+                // it, starting from 0.
+                XCoreWrapper.NormalizeDateTimeToLocalInteger(_image, _prop, ref returnValue);
                 return returnValue;
             }
         }
@@ -424,7 +421,7 @@ namespace XTypes6
         public bool GetNormalizedTimeStampAsLocalInteger(ref long result)
         {
             STATUS retVal = XCoreWrapper.NormalizeDateTimeToLocalInteger(_image, _prop, ref result);
-            return retVal != STATUS.STATUS_OK ? false : true;
+            return retVal == STATUS.STATUS_OK;
         }
 
         public bool SetData(XRFORMAT format, byte[] data, ulong dataLength)
@@ -434,8 +431,6 @@ namespace XTypes6
                 // dataLength is not used: the whole array is stored.
                 return _prop.SetData(format, data) == STATUS.STATUS_OK;
             }
-            // This message is built but never used.
-            string errorString = "Error in XProp::SetData()\n" + XCoreWrapper.GetStatusMessage(unchecked((STATUS)STATUS.STATUS_INVALID_ARGUMENT));
             return false;
         }
 
@@ -476,7 +471,7 @@ namespace XTypes6
             {
                 return _prop.GetFormat();
             }
-            return (XRFORMAT)0;
+            return 0;
         }
 
         public virtual string GetName(NODEID view)
@@ -489,8 +484,7 @@ namespace XTypes6
         {
             if (_prop != null)
             {
-                System.Runtime.InteropServices.ComTypes.IStream stream = (System.Runtime.InteropServices.ComTypes.IStream)_prop.ToStream(_image);
-                return stream;
+                return (System.Runtime.InteropServices.ComTypes.IStream)_prop.ToStream(_image);
             }
             throw new System.ApplicationException("Error in XProp::ToIStream()");
         }
@@ -506,8 +500,7 @@ namespace XTypes6
         {
             if (_prop != null)
             {
-                System.IO.MemoryStream st = _prop.ToStream(_image, canIRememberToDisposeIt);
-                return st;
+                return _prop.ToStream(_image, canIRememberToDisposeIt);
             }
             throw new System.ApplicationException("Error in XProp::ToStream()");
         }
@@ -581,8 +574,7 @@ namespace XTypes6
                 // For example 400x200 pixels with a limit of 90 scales by 0.225 to 90x45.
                 if (image.Height > MaxHeight)
                 {
-                    int maxHeight = MaxHeight;
-                    double factor = (double)maxHeight / (double)(Math.Max(image.PixelWidth, image.PixelHeight));
+                    double factor = (double)MaxHeight / Math.Max(image.PixelWidth, image.PixelHeight);
                     int width = (int)(Math.Round(factor * image.PixelWidth));
                     int height = (int)(Math.Round(factor * image.PixelHeight));
 

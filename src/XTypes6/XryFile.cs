@@ -84,7 +84,7 @@ namespace XTypes6
 
         public XryImageWrapper GetImage(uint index)
         {
-            return XryCore.XryImageWrapper.op_Implicit(((XryFileIfcClr_6_13)_file).GetImage((ulong)index));
+            return XryCore.XryImageWrapper.op_Implicit(((XryFileIfcClr_6_13)_file).GetImage(index));
         }
 
         public void Save()
