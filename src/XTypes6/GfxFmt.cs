@@ -255,9 +255,9 @@ namespace XTypes6
                 return false;
             }
 
-            // Create memory stream that will contain new data fixed and updated from iPhone enhanced PNG file
+            // Create the byte list that will contain new data fixed and updated from iPhone enhanced PNG file
             stream.Seek(0, SeekOrigin.Begin);
-            var memoryStream = new List<byte>();
+            var pngBytes = new List<byte>();
 
             // Fill out new PNG file with PNG ID
             byte[] data = new byte[8];
@@ -269,7 +269,7 @@ namespace XTypes6
             // fileSize tracks the bytes still unread, so that GetChunk can reject chunk lengths
             // larger than what remains.
             fileSize -= 8;
-            memoryStream.AddRange(data);
+            pngBytes.AddRange(data);
 
             PNG_CHUNK pngChunk = new PNG_CHUNK();
             var idatData = new List<byte>();
@@ -293,26 +293,26 @@ namespace XTypes6
                         if (output.Length > 0)
                         {
                             // Write new length of the processed data
-                            int nLength2 = output.Length;
-                            memoryStream.Add((byte)((nLength2 >> 24) & 0xFF));
-                            memoryStream.Add((byte)((nLength2 >> 16) & 0xFF));
-                            memoryStream.Add((byte)((nLength2 >> 8) & 0xFF));
-                            memoryStream.Add((byte)((nLength2) & 0xFF));
+                            int outputLength = output.Length;
+                            pngBytes.Add((byte)((outputLength >> 24) & 0xFF));
+                            pngBytes.Add((byte)((outputLength >> 16) & 0xFF));
+                            pngBytes.Add((byte)((outputLength >> 8) & 0xFF));
+                            pngBytes.Add((byte)((outputLength) & 0xFF));
 
                             // Copy chunk name and processed data
-                            memoryStream.AddRange(pngChunk.Name);
-                            memoryStream.AddRange(output);
+                            pngBytes.AddRange(pngChunk.Name);
+                            pngBytes.AddRange(output);
 
                             // Calculate new CRC
                             Ionic.Crc.CRC32 crc = new Ionic.Crc.CRC32();
                             crc.SlurpBlock(pngChunk.Name, 0, 4);
                             crc.SlurpBlock(output, 0, output.Length);
-                            int CRC32 = crc.Crc32Result;
+                            int crcResult = crc.Crc32Result;
                             // Copy CRC
-                            memoryStream.Add((byte)((CRC32 >> 24) & 0xFF));
-                            memoryStream.Add((byte)((CRC32 >> 16) & 0xFF));
-                            memoryStream.Add((byte)((CRC32 >> 8) & 0xFF));
-                            memoryStream.Add((byte)((CRC32) & 0xFF));
+                            pngBytes.Add((byte)((crcResult >> 24) & 0xFF));
+                            pngBytes.Add((byte)((crcResult >> 16) & 0xFF));
+                            pngBytes.Add((byte)((crcResult >> 8) & 0xFF));
+                            pngBytes.Add((byte)((crcResult) & 0xFF));
                         }
                     }
                     else
@@ -325,7 +325,7 @@ namespace XTypes6
                         // All other chunks that should not be processed should be copy to new out file
                         stream.Seek(-chunkSize, SeekOrigin.Current);
                         stream.Read(buffer, 0, chunkSize);
-                        memoryStream.AddRange(buffer);
+                        pngBytes.AddRange(buffer);
                     }
                 }
                 // Reading stops at IEND, so any bytes after it are ignored.
@@ -342,7 +342,7 @@ namespace XTypes6
             if (valid)
             {
                 // Get bitmap from data stream of fixed PNG
-                System.IO.MemoryStream imgStream = new MemoryStream(memoryStream.ToArray());
+                System.IO.MemoryStream imgStream = new MemoryStream(pngBytes.ToArray());
                 System.Drawing.Bitmap pngImage = new System.Drawing.Bitmap(imgStream);
                 int height = pngImage.Height;
                 int width = pngImage.Width;
@@ -352,20 +352,20 @@ namespace XTypes6
                     for (int j = 0; j < width; j++)
                     {
                         var col = pngImage.GetPixel(j, i);
-                        var NewCol = System.Drawing.Color.FromArgb(col.A, col.B, col.G, col.R);
-                        pngImage.SetPixel(j, i, NewCol);
+                        var newCol = System.Drawing.Color.FromArgb(col.A, col.B, col.G, col.R);
+                        pngImage.SetPixel(j, i, newCol);
                     }
                 }
                 // GetHbitmap creates a GDI handle that must be released with DeleteObject. The
                 // BitmapSource is created and frozen first, so it no longer depends on that
                 // handle.
                 nint raw = pngImage.GetHbitmap();
-                var newBitmapImage = BitmapSizeOptions.FromEmptyOptions();
+                var sizeOptions = BitmapSizeOptions.FromEmptyOptions();
                 var ret = Imaging.CreateBitmapSourceFromHBitmap(
                   raw,
                   System.IntPtr.Zero,
                   System.Windows.Int32Rect.Empty,
-                  newBitmapImage);
+                  sizeOptions);
 
                 ret.Freeze();
                 DeleteObject(raw);
@@ -546,17 +546,17 @@ namespace XTypes6
         {
             var rect = new Rect(0, 0, width, height);
 
-            var group = new DrawingVisual();
-            using (var dc = group.RenderOpen())
+            var drawingVisual = new DrawingVisual();
+            using (var drawingContext = drawingVisual.RenderOpen())
             {
-                dc.DrawImage(source, rect);
+                drawingContext.DrawImage(source, rect);
             }
 
             var resizedImage = new RenderTargetBitmap(
                 (int)rect.Width, (int)rect.Height,
                 96, 96,
                 PixelFormats.Default);
-            resizedImage.Render(group);
+            resizedImage.Render(drawingVisual);
 
             return resizedImage;
         }

@@ -280,7 +280,7 @@ namespace XTypes6
 
         #endregion
 
-        #region MBM decoder part1
+        #region MBM decoder
 
         static bool MbmDec(MemoryStream stream, ref MBMInfo mbmInfo, ref List<byte> data)
         {
@@ -316,7 +316,7 @@ namespace XTypes6
             bmh.paletteSize = bin.ReadUInt32();
             bmh.compression = bin.ReadUInt32();
 
-            //sanity chceck
+            //sanity check
             if (MBM_HEADER_LENGTH != bmh.headerLength ||
                 4 < bmh.compression ||
                 0 == bmh.ySize ||
@@ -476,7 +476,7 @@ namespace XTypes6
 
             if (8 <= bmh.bitsPerPixel)
             {
-                //step 1- remove end of line padding which is added by symbian
+                //remove end of line padding which is added by symbian
                 UInt32 padding = 0;
                 UInt32 orgLineLSize; 
 
@@ -522,9 +522,9 @@ namespace XTypes6
             {              
                 UInt32 padding = 0;
 
-                UInt32 bitminScanWidth = bmh.xSize * bmh.bitsPerPixel;
+                UInt32 bitScanWidth = bmh.xSize * bmh.bitsPerPixel;
 
-                for (; ((long)bitminScanWidth + (long)padding) % 32 != 0; padding++)
+                for (; ((long)bitScanWidth + (long)padding) % 32 != 0; padding++)
                     ;
 
                 if (0 != padding)
@@ -542,7 +542,7 @@ namespace XTypes6
                             data[j / 8] = Bitclr(data[j / 8], j % 8);
                         }
 
-                        if (0 == ((j + 1) % bitminScanWidth))
+                        if (0 == ((j + 1) % bitScanWidth))
                         {
                             i2 += (int)padding;
                         }
