@@ -171,8 +171,8 @@ namespace XTypes6
         /// </summary>
         public NODEID CreateTag(string name, System.Windows.Media.Color color, byte[] icon)
         {
-            UserCollectionDesc_NET ucdnEdit = new UserCollectionDesc_NET(name, color, icon, XRFormat.XRFORMAT_TITLE_DESC_COLOR_ICON16);
-            return _imgInfo._image.CreateTag(ucdnEdit);
+            UserCollectionDesc_NET ucdn = new UserCollectionDesc_NET(name, color, icon, XRFormat.XRFORMAT_TITLE_DESC_COLOR_ICON16);
+            return _imgInfo._image.CreateTag(ucdn);
         }
 
         public void EditTag(NODEID tagId, string name, System.Windows.Media.Color color, byte[] icon)

@@ -298,17 +298,17 @@ namespace XTypes6
                 for (uint nrofcopies = 0; (nrofcopies < localitem.Count); nrofcopies++)
                 {
                     var thisIndex = nrofcopies;
-                    bool haveEmptyIndex = false;
+                    bool foundMatch = false;
                     foreach (var prop in properties.Where(prop => prop.PropType == localitem.Property).
                                     Where(prop => (++thisIndex == localitem.Count)))
                     {
                         // Inserting at i minus the copy number puts the later match ahead of the
                         // ones already placed for the same type.
                         result.Insert(i - (int)nrofcopies, prop);
-                        haveEmptyIndex = true;
+                        foundMatch = true;
                         break;
                     }
-                    if (!haveEmptyIndex) result.Add(null);
+                    if (!foundMatch) result.Add(null);
                     i++;
                 }
             }

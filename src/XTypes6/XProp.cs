@@ -295,9 +295,9 @@ namespace XTypes6
             {
                 if (_prop != null)
                 {
-                    string String = string.Empty;
-                    XCoreWrapper.GetPropString(_image, _prop, ref String);
-                    return String;
+                    string text = string.Empty;
+                    XCoreWrapper.GetPropString(_image, _prop, ref text);
+                    return text;
                 }
                 return string.Empty;
             }
@@ -307,9 +307,9 @@ namespace XTypes6
         {
             if (_prop != null)
             {
-                string String = string.Empty;
-                XCoreWrapper.GetPropString(_image, _prop, ref String);
-                return String;
+                string text = string.Empty;
+                XCoreWrapper.GetPropString(_image, _prop, ref text);
+                return text;
             }
             return string.Empty;
         }
@@ -339,11 +339,11 @@ namespace XTypes6
         {
             // The value stays 0 whenever the core call fails.
             XRTYPEDNUM xrtyNum = 0;
-            XRTYPEDNUM dummy = 0;
-            STATUS status = XCoreWrapper.GetPropXRT(_image, _prop, ref dummy);
+            XRTYPEDNUM readValue = 0;
+            STATUS status = XCoreWrapper.GetPropXRT(_image, _prop, ref readValue);
             if (status == STATUS.STATUS_OK)
             {
-                xrtyNum = dummy;
+                xrtyNum = readValue;
             }
             return xrtyNum;
         }

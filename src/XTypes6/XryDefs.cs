@@ -12,14 +12,14 @@ namespace XTypes6
             return XryCore.XCoreWrapper.GetXrfmtClass( xrf );
         }
 
-        public static XPROPCLASS GET_PT_CLASS( XPROPTYPE getPropertyType )
+        public static XPROPCLASS GET_PT_CLASS( XPROPTYPE propType )
         {
-            return XryCore.XCoreWrapper.GetPropertyClass( getPropertyType );
+            return XryCore.XCoreWrapper.GetPropertyClass( propType );
         }
 
-        public static XRFORMAT GET_XRFMT_FMT( XRFORMAT getFormat )
+        public static XRFORMAT GET_XRFMT_FMT( XRFORMAT xrf )
         {
-            return XryCore.XCoreWrapper.GetXrfmtFmt( getFormat );
+            return XryCore.XCoreWrapper.GetXrfmtFmt( xrf );
         }
     }
 }
