@@ -161,9 +161,8 @@ namespace XTypes6
                 {
                     if (zip.CanWrite)
                     {
-                        {   // Set data into ZLib compressor
-                            zip.Write(decompressData, 0, decompressData.Length);
-                        }
+                        // Set data into ZLib compressor
+                        zip.Write(decompressData, 0, decompressData.Length);
                     }
                 }
                 // Get new compressed data

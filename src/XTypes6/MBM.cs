@@ -145,7 +145,7 @@ namespace XTypes6
 
         static byte Bitset(byte a, int b) { return (byte)(a | (1 << b)); }
         static byte Bitclr(byte a, int b) { return (byte)(a & ~(1 << b)); }
-        static bool Bittest(int a, int b) { if (0 != ((a >> b) & 1)) { return true; } else { return false; } }
+        static bool Bittest(int a, int b) { return 0 != ((a >> b) & 1); }
 
         static void PushBack(ref List<byte> buffer, ref byte[] pixel) 
         {

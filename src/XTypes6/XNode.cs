@@ -204,11 +204,9 @@ namespace XTypes6
         void _listNodes(List<XNode> nodeList)
         {
             var allChildNodes = _imgInfo._image.GetChildren(_node.GetId());
+            foreach (NODEID childNode in allChildNodes)
             {
-                foreach (NODEID childNode in allChildNodes)
-                {
-                    nodeList.Add(new XNode(_imgInfo, ((XryImageIfcClr_4_1)_imgInfo._image).GetNode(childNode)));
-                }
+                nodeList.Add(new XNode(_imgInfo, ((XryImageIfcClr_4_1)_imgInfo._image).GetNode(childNode)));
             }
         }
 
