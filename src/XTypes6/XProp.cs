@@ -536,7 +536,7 @@ namespace XTypes6
                     return true;
                 return false;
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             { }
             return false;
         }
@@ -552,7 +552,7 @@ namespace XTypes6
                     return true;
                 return false;
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             { }
 
             try
@@ -589,7 +589,7 @@ namespace XTypes6
                     outMemStream.Dispose();
                 return true;
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
             }
             return false;
